@@ -1,0 +1,95 @@
+using I2.Loc;
+using UnityEngine;
+
+public class LogicMan: UnitySingleton<LogicMan>
+{
+    private bool started;
+
+    // Called when user enter, and called once per lifecycle
+    public void StartGame()
+    {
+        if (started)
+        {
+            return;
+        }
+        started = true;
+        OnGameEnter();
+    }
+
+    private void OnGameEnter()
+    {
+        NotificationManager.Instance.UnscheduleNotification();
+
+        ConfigMan.Instance.Reload();
+        
+        PlayerMan.Instance.InitData();
+        
+        GCManager.Instance.IsGameCenterAvailable();
+
+        AnalyseManager.Instance.TrackLoginEvent();
+        
+        AdsManager.Instance.Init();
+
+        ConfigMan.Instance.RequestServerCfg();
+    }
+
+    private void OnGameHide()
+    {
+        ScheduleNotifications();
+    }
+
+    private void OnGameShow()
+    {
+        NotificationManager.Instance.UnscheduleNotification();
+
+        TTEventDispatcher.Instance.dispatchEvent("GameHide", null);
+    }
+
+    private void ScheduleNotifications()
+    {
+        // Reminders fire 1, 3, 7, 15 and 30 days after the app is hidden; 86400 is the number of
+        // seconds in a day.
+        int[] delays = { 1, 3, 7, 15, 30 };
+        int index = 1;
+        int split = 0;
+        for (int i = 0; i < delays.Length; i++)
+        {
+            int interval = split + delays[i] * 86400;
+            // Text keys run from noti_tips1 to noti_tips5 to match the five delays.
+            string noti = "noti_tips" + (i + 1);
+
+            // Notification ids start at 1, so each reminder has its own id.
+            NotificationManager.Instance.ScheduleNotification(interval, LocalizationManager.GetTermTranslation(noti), LocalizationManager.GetTermTranslation("app_name"), index);
+            index++;
+        }
+    }
+
+    void OnApplicationFocus(bool hasFocus)
+    {
+        if (hasFocus)
+        {
+            // This runs on every regain of focus, not only the first time, so every step in
+            // OnGameEnter must tolerate repeated calls.
+            OnGameEnter();
+        }
+    }
+
+    void OnApplicationQuit()
+    {
+    }
+
+    /// <summary>
+    /// Reminders are scheduled when the app goes to the background and cancelled when it returns.
+    /// </summary>
+    void OnApplicationPause(bool paused)
+    {
+        if (paused)
+        {
+            OnGameHide();
+        }
+        else
+        {
+            OnGameShow();
+        }
+    }
+}
