@@ -7,6 +7,12 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public class LoadingScene : MonoBehaviour
 {
+    private void Start()
+    {
+        LogicMan.Instance.StartGame();
+        OnEnterGameScene();
+    }
+
     private void OnEnterGameScene()
     {
         SceneManager.LoadScene("GameScene");

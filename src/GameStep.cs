@@ -1,0 +1,8 @@
+public enum GameStep
+{
+    TapToStart,
+    PreStart,
+    Start,
+    Revive,
+    End
+}

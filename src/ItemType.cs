@@ -1,0 +1,5 @@
+public enum ItemType
+{
+    DIAMOND,
+    SKIN
+}

@@ -1,0 +1,5 @@
+public class SkinConfig
+{
+    public int id;
+    public string image;
+}
