@@ -41,6 +41,15 @@ public abstract class GameTest : IDisposable
     protected static void AssertAt(Vector3 expected, Vector3 actual) =>
         Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, was {actual}");
 
+    // Taps to start and clears every top piece, as rolls over them would; the win dialog opens.
+    protected static void WinLevel()
+    {
+        Play("click GameView.OnStartClicked");
+        foreach (var t in Object.FindObjectsOfType<GridComponent>().Where(g => !g.CompareTag("Key")))
+            (t.CompareTag("Gold") ? (System.Action<GameObject>)GameMan.Instance.OnRemoveGold : GameMan.Instance.OnRemoveGrid)(t.gameObject);
+        Play("wait 3");
+    }
+
     protected static void Play(params string[] commands)
     {
         foreach (var c in commands) Host.Command(c);

@@ -56,18 +56,12 @@ namespace UnityEngine
                 if (b.started && b.enabled && b.gameObject.activeInHierarchy && !b.IsDead) Send(b, message);
         }
 
-        // One frame: Starts due, FixedUpdate, physics, Update, coroutines, tweens, destroys, scene load.
+        // One frame: Starts due, FixedUpdate, physics, Update, coroutines, tweens, destroys, a scene load.
         public static void Step()
         {
             Time.deltaTime = FrameTime;
             Time.time += FrameTime;
-            List<MonoBehaviour> due;
-            while ((due = Behaviours().Where(b => !b.started).ToList()).Count > 0)
-                foreach (var b in due)
-                {
-                    b.started = true;
-                    if (b) Send(b, "Start");
-                }
+            StartDue();
             SendToStarted("FixedUpdate");
             Physics.Step(FrameTime);
             SendToStarted("Update");
@@ -78,7 +72,19 @@ namespace UnityEngine
             }
             DOTween.Step(FrameTime);
             DestroyPending();
-            SceneManager.LoadPending();
+            // A new scene's scripts start before it is shown.
+            if (SceneManager.LoadPending()) StartDue();
+        }
+
+        static void StartDue()
+        {
+            List<MonoBehaviour> due;
+            while ((due = Behaviours().Where(b => !b.started).ToList()).Count > 0)
+                foreach (var b in due)
+                {
+                    b.started = true;
+                    if (b) Send(b, "Start");
+                }
         }
 
         public static void Run(float seconds)

@@ -170,14 +170,15 @@ namespace UnityEngine.SceneManagement
 
         // At the end of the frame: every object that DontDestroyOnLoad does not keep goes, then
         // the scene is built.
-        internal static void LoadPending()
+        internal static bool LoadPending()
         {
-            if (pending == null) return;
+            if (pending == null) return false;
             active = pending;
             pending = null;
             foreach (var g in EngineLoop.objects.ToArray())
                 if (!g.transform.parent && !g.keep) EngineLoop.DestroyNow(g);
             scenes[active]();
+            return true;
         }
     }
 }
