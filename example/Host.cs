@@ -62,6 +62,22 @@ public static class Host
 
     static void BuildRunnerScene()
     {
+        new GameObject("GameManager").AddComponent<GameManager>();
+        new GameObject("LevelManager").AddComponent<LevelManager>();
+        var cameraObject = new GameObject("Main Camera");
+        cameraObject.transform.position = new Vector3(0, 6, 8);
+        cameraObject.transform.rotation = Quaternion.Euler(30, 180, 0);
+        cameraObject.AddComponent<Camera>();
+
+        var generator = new GameObject("LevelGenerator").AddComponent<LevelGenerator>();
+        void Set(string field, object value) =>
+            typeof(LevelGenerator).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(generator, value);
+        Set("player", Resources.Load<GameObject>("Prefabs/RunnerPlayer"));
+        Set("cameraTransform", cameraObject.transform);
+
+        var label = new GameObject("Level");
+        label.AddComponent<TextMeshProUGUI>();
+        label.AddComponent<DisplayCurrentLevel>();
     }
 
     // A touch that begins, moves 20 px that way, stays still, ends; then 0.4 s of frames.

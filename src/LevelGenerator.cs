@@ -21,20 +21,30 @@ public class LevelGenerator : MonoBehaviour
 
     public void GenerateLevelConfig()
     {
+        GenerateLevels();
     }
     
     void GenerateLevels()
     {
+        GenerateStartingLevel(GetCurrentConfig().id % 5 == 0);
+
+        for (int i = 1; GetPrefab(i) != null; i++)
+        {
+            GenerateRemainingLevels(i);
+        }
+
+        GenerateSuccess();
     }
 
     LevelConfig GetCurrentConfig()
     {
-        return null;
+        return ConfigMan.Instance.GetLevelConfig(PlayerMan.Instance.GetLevel());
     }
 
     GameObject GetPrefab(int index)
     {
-        return null;
+        GameObject[] levels = Resources.Load<LevelCreator>("LevelCreator").levelsToGenerate;
+        return index < levels.Length ? levels[index] : null;
     }
 
     void GenerateStartingLevel(bool isBonusLevel)
@@ -48,8 +58,8 @@ public class LevelGenerator : MonoBehaviour
             from = levelData.endOfLevelObject.transform.position;
         }
 
-        // GetPrefab currently returns null, so this instantiation has no prefab to copy until
-        // GetPrefab is filled in.
+        // GetPrefab(0) is the first part that the LevelCreator asset names; GetPrefab returns null
+        // only past the last one.
         GameObject firstPart = Instantiate(GetPrefab(0), from, transform.rotation);
 
         GenerateItem(from, true);
@@ -114,7 +124,7 @@ public class LevelGenerator : MonoBehaviour
 
     int GetRandomItemId()
     {
-        return 0;
+        return Random.Range(0, 4);
     }
     
     
