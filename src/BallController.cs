@@ -74,6 +74,8 @@ public class BallController : MonoBehaviour
                 }
                 else
                 {
+                    // Still a tile in contact, so OnCollisionExit's count stays right.
+                    collisionCount++;
                     ResetCollisionList();
                     return;
                 }
@@ -89,6 +91,8 @@ public class BallController : MonoBehaviour
 
     void ResetCollisionList()
     {
+        collisionList.Clear();
+        collisionGridList.Clear();
     }
     bool IsNeighbour(GridComponent grid)
     {

@@ -80,6 +80,9 @@ public class GameMan : UnitySingleton<GameMan> {
     }
 
     public void RandomBallVelocity(GameObject ball) {
+        var rb = ball.GetComponent<Rigidbody>();
+        float angle = UnityEngine.Random.Range(0f, 360f) * Mathf.Deg2Rad;
+        rb.velocity = new Vector3((float)Math.Cos(angle), 0, (float)Math.Sin(angle)) * rb.velocity.magnitude;
     }
 
     public void OnBallMeetBoard(GameObject ball, GameObject board) {
