@@ -34,7 +34,7 @@ public abstract class GameTest : IDisposable
     // Saves a player, then starts the game on it.
     protected static void StartAt(int level, int keys = 0, int diamonds = 0)
     {
-        PlayerPrefs.SetString("player_key", $"{{\"level\":{level},\"currentKeyCount\":{keys},\"diamonds\":{diamonds}}}");
+        PlayerPrefs.SetString("player_key", $"{{\"level\":{level},\"currentKeyCount\":{keys},\"diamonds\":{diamonds},\"currentSkinId\":1,\"skinMap\":{{\"1\":true}}}}");
         Host.Start();
     }
 
