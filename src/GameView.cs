@@ -895,5 +895,7 @@ public class GameView : MonoBehaviour
 
     private void DoPause()
     {
+        PauseGame();
+        NoticeComponent.CreateAndPopYes(I2.Loc.LocalizationManager.GetTranslation("game_paused"), ResumeGame);
     }
 }

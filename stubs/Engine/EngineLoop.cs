@@ -92,7 +92,7 @@ namespace UnityEngine
             for (var i = 0; i < Math.Round(seconds / FrameTime); i++) Step();
         }
 
-        // Destroys everything, singletons included, and clears time, input, tweens and scenes.
+        // Destroys everything, singletons included, and clears time, input, tweens, scenes and loaded resources.
         public static void Reset()
         {
             while (objects.Count > 0)
@@ -102,6 +102,7 @@ namespace UnityEngine
             }
             coroutines.Clear();
             DOTween.Clear();
+            Resources.Clear();
             Physics.Clear();
             SceneManager.Clear();
             Input.SetTouches();

@@ -20,6 +20,8 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), Object> cache = new Dictionary<(Type, string), Object>();
         static Dictionary<string, Type> componentTypes;
 
+        internal static void Clear() => cache.Clear();
+
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
         public static Object Load(string path, Type type)
