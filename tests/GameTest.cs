@@ -19,7 +19,11 @@ public abstract class GameTest : IDisposable
         UnityEngine.Random.InitState(1);
     }
 
-    public void Dispose() => EngineLoop.Reset();
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
+    }
 
     protected static T Find<T>() where T : Component => Object.FindObjectsOfType<T>().LastOrDefault();
     protected static GameView View => Find<GameView>();
