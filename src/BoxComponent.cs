@@ -67,7 +67,6 @@ public class BoxComponent : MonoBehaviour
 
     public void Close()
     {
-        UnitySingleton<TTEventDispatcher>.Instance.removeEventListener("OpenKeyBox", OnOpenKeyBox);
         UnitySingleton<DialogManager>.Instance.Close(this.gameObject);
     }
 

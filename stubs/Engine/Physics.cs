@@ -109,12 +109,12 @@ namespace UnityEngine
                 if (body.useGravity) body.velocity += new Vector3(0, -Gravity * dt, 0);
                 body.position += body.velocity * dt;
             }
-            var all = Colliders();
+            var all = Colliders().Select(c => (collider: c, body: c.attachedRigidbody, bounds: c.bounds)).ToList();
             var now = new HashSet<(Collider, Collider)>();
-            foreach (var a in all.Where(c => c.attachedRigidbody))
+            foreach (var a in all.Where(c => c.body))
                 foreach (var b in all)
-                    if (a != b && a.attachedRigidbody != b.attachedRigidbody && !now.Contains((b, a)) && Overlap(a.bounds, b.bounds))
-                        now.Add((a, b));
+                    if (a.collider != b.collider && a.body != b.body && !now.Contains((b.collider, a.collider)) && Overlap(a.bounds, b.bounds))
+                        now.Add((a.collider, b.collider));
             foreach (var pair in now.Where(p => !touching.Contains(p) && !touching.Contains((p.Item2, p.Item1))).ToList())
                 Notify(pair, "Enter");
             foreach (var pair in touching.Where(p => !now.Contains(p) && !now.Contains((p.Item2, p.Item1))).ToList())
