@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Issue 4: the key box.
+// The key box.
 public class BoxTests : GameTest
 {
     static void OpenBox()

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Issue 2: the start, playing a level, the key, the gold level and the save.
+// The start, playing a level, the key, the gold level and the save.
 public class PlayTests : GameTest
 {
     [Fact]

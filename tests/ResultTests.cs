@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 3: the result dialog, revive, skip and the pass popups.
+// The result dialog, revive, skip and the pass popups.
 public class ResultTests : GameTest
 {
     [Fact]

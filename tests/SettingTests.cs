@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
-// Issue 6: settings, pause, the app in the background, clearing the save, the server config.
+// Settings, pause, the app in the background, clearing the save, the server config.
 public class SettingTests : GameTest
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 5: the skin store, lack of diamonds, and the diamond counter.
+// The skin store, lack of diamonds, and the diamond counter.
 public class StoreTests : GameTest
 {
     [Fact]
