@@ -458,7 +458,7 @@ public class GameView : MonoBehaviour
     private void CheckGameOver()
     {
         // Both checks can run in the same frame; ShowSuccessView sets gameStep to End, so later
-        // frames stop calling this.
+        // frames stop calling this, and a second call returns at once.
         if (grids.Count <= 0) ShowSuccessView();
 
         if (GameMan.Instance.IsGoldLevel() && goldLevelCountDown < elpasedTime) ShowSuccessView();
@@ -466,6 +466,7 @@ public class GameView : MonoBehaviour
 
     private void ShowSuccessView()
     {
+        if (gameStep == GameStep.End) return;
         gameStep = GameStep.End;
         gameCamera.GetComponent<CameraFlow>().StopFlow();
         // 此处做出动画效果。要在动画执行完成之后再execute下面的语句

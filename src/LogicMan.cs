@@ -36,13 +36,13 @@ public class LogicMan: UnitySingleton<LogicMan>
     private void OnGameHide()
     {
         ScheduleNotifications();
+
+        TTEventDispatcher.Instance.dispatchEvent("GameHide", null);
     }
 
     private void OnGameShow()
     {
         NotificationManager.Instance.UnscheduleNotification();
-
-        TTEventDispatcher.Instance.dispatchEvent("GameHide", null);
     }
 
     private void ScheduleNotifications()
@@ -68,9 +68,8 @@ public class LogicMan: UnitySingleton<LogicMan>
     {
         if (hasFocus)
         {
-            // This runs on every regain of focus, not only the first time, so every step in
-            // OnGameEnter must tolerate repeated calls.
-            OnGameEnter();
+            // StartGame enters the game only the first time; a later regain of focus does nothing.
+            StartGame();
         }
     }
 
@@ -79,7 +78,8 @@ public class LogicMan: UnitySingleton<LogicMan>
     }
 
     /// <summary>
-    /// Reminders are scheduled when the app goes to the background and cancelled when it returns.
+    /// Reminders are scheduled and the game is paused when the app goes to the background; the
+    /// reminders are cancelled when it returns.
     /// </summary>
     void OnApplicationPause(bool paused)
     {

@@ -102,9 +102,9 @@ public class PlayerMovement : MonoBehaviour
 
             if (touch.phase == TouchPhase.Moved)
             {
-                // Swipe movement is mirrored because the player runs along negative z; a swipe
-                // that is not moving leaves x at zero.
-                x = -touch.deltaPosition.x;
+                // Swipe movement is mirrored because the player runs along negative z, and scaled
+                // by horizontalSpeed; a swipe that is not moving leaves x at zero.
+                x = -touch.deltaPosition.x * horizontalSpeed;
             }
         }
 
@@ -154,10 +154,11 @@ public class PlayerMovement : MonoBehaviour
 
     void OnTriggerItem(int itemId)
     {
+        DisableItem();
         currentItemId = itemId;
 
-        // Item 1 enlarges the player and item 3 shows the extra object; DisableItem undoes
-        // whichever one is active.
+        // Item 1 enlarges the player and item 3 shows the extra object; one item is active at a
+        // time, so a new item first ends the active one, and DisableItem undoes it.
         if (itemId == 1)
         {
             transform.localScale = new Vector3(1.5f, 1.5f, 1.5f);

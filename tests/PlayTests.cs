@@ -171,6 +171,15 @@ public class PlayTests : GameTest
         Assert.Equal("dialogs: ResultView", Dialogs());
         // The coin under the block at the start counts too.
         Assert.Equal("+22", Label("lblReward"));
+        // A roll off the board that ends as the time runs out wins the level once.
+        EngineLoop.Reset();
+        StartAt(5);
+        Play("click GameView.OnStartClicked");
+        while (Label("lblCountDown") != "00:00") EngineLoop.Step();
+        EngineLoop.Run(0.85f);
+        View.MovePlayer("back");
+        Play("wait 4");
+        Assert.Equal((6, "dialogs: ResultView"), (Player.level, Dialogs()));
     }
 
     [Fact]

@@ -68,6 +68,11 @@ public class RunnerTests : GameTest
         Assert.False(Shown("yItemObject"));
         Play("wait 2.5");
         Assert.True(Shown("yItemObject"));
+        // A new item ends the one before, so the box leaves neither behind.
+        while (Movement.canMove) EngineLoop.Step();
+        EngineLoop.Run(1.6f);
+        AssertAt(Vector3.one, Runner.transform.localScale);
+        Assert.False(Shown("yItemObject"));
     }
 
     [Fact]

@@ -54,17 +54,18 @@ public class SettingTests : GameTest
     }
 
     [Fact]
-    public void BackgroundSchedulesTheRemindersAndReturningCancelsThemAndPauses()
+    public void BackgroundPausesAndSchedulesTheRemindersAndReturningCancelsThem()
     {
         Host.Start();
         Play("click GameView.OnStartClicked", "pause");
+        Assert.Equal("dialogs: NoticeView", Dialogs());
         var reminders = NotificationManager.Instance.scheduled;
         Assert.Equal(new[] { 1, 3, 7, 15, 30 }.Select(d => d * 86400), reminders.Select(r => r.seconds));
         Assert.Equal(new[] { 1, 2, 3, 4, 5 }, reminders.Select(r => r.id));
         Assert.Equal(("It's been a while. Come back and play!", "Roll and Clear"), (reminders[4].text, reminders[4].title));
         Play("resume");
         Assert.Empty(NotificationManager.Instance.scheduled);
-        Assert.Equal(2, AnalyseManager.Instance.events.Count(e => e == "Login"));
+        Assert.Equal(1, AnalyseManager.Instance.events.Count(e => e == "Login"));
         Assert.Equal("dialogs: NoticeView", Dialogs());
     }
 
