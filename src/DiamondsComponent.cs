@@ -9,8 +9,8 @@ public class DiamondsComponent : MonoBehaviour
     {
         // Adds the counter animation at runtime, so the label needs no NumberAnimation in the
         // prefab.
-        var animat = lblDiamond.gameObject.AddComponent<NumberAnimation>();
-        animat.Init("");
+        var numberAnimation = lblDiamond.gameObject.AddComponent<NumberAnimation>();
+        numberAnimation.Init("");
         lblDiamond.text = $"{UnitySingleton<PlayerMan>.Instance.GetDiamonds()}";
         UnitySingleton<TTEventDispatcher>.Instance.addEventListener("UpdateDiamonds", OnUpdateDiamonds);
 

@@ -177,7 +177,7 @@ public class GameView : MonoBehaviour
             topGridPath = "Prefabs/TopGold";
         }
 
-        var goldPrefab = Resources.Load<GameObject>(topGridPath);
+        var topGridPrefab = Resources.Load<GameObject>(topGridPath);
         gridConfigList = config.GetGridConfigs();
         var w = config.width; // 游戏范围
         var h = config.height;
@@ -205,7 +205,7 @@ public class GameView : MonoBehaviour
                     // Each cell gets a base tile plus a top piece one unit above; only the top
                     // piece is tracked in grids and carries GridComponent, so clearing counts top
                     // pieces.
-                    grid = Instantiate(goldPrefab, pos + new Vector3(0, 1, 0), Quaternion.identity);
+                    grid = Instantiate(topGridPrefab, pos + new Vector3(0, 1, 0), Quaternion.identity);
                     grid.GetComponent<Renderer>().materials = new[] { wallMaterial };
                     grid.transform.localScale = scale;
                     grid.transform.SetParent(gridContainer.transform);
@@ -318,7 +318,7 @@ public class GameView : MonoBehaviour
         if (elpasedTime > 10 && key) // 超过10秒消失
         {
             keyEntered = true;
-            // 此处做出动画效果。要在动画执行完成之后再execute下面的语句
+            // 此处做出动画效果。要在动画执行完成之后再执行下面的语句
             var seq = DOTween.Sequence();
             // Four yoyo loops of one second each pulse the key for 4 seconds before it is
             // destroyed.
@@ -433,20 +433,20 @@ public class GameView : MonoBehaviour
 
     private void UpdateAudio()
     {
-        var utAtlasRes = Resources.Load<SpriteAtlas>("UI");
+        var uiAtlas = Resources.Load<SpriteAtlas>("UI");
         if (UnitySingleton<AudioPlayer>.Instance.IsEffectOn())
-            audioImage.sprite = utAtlasRes.GetSprite("button_sound_on");
+            audioImage.sprite = uiAtlas.GetSprite("button_sound_on");
         else
-            audioImage.sprite = utAtlasRes.GetSprite("button_sound_off");
+            audioImage.sprite = uiAtlas.GetSprite("button_sound_off");
     }
 
     private void UpdateVibrate()
     {
-        var utAtlasRes = Resources.Load<SpriteAtlas>("UI");
+        var uiAtlas = Resources.Load<SpriteAtlas>("UI");
         if (UnitySingleton<AudioPlayer>.Instance.IsVibrateOn())
-            vibrateImage.sprite = utAtlasRes.GetSprite("button_shake_on");
+            vibrateImage.sprite = uiAtlas.GetSprite("button_shake_on");
         else
-            vibrateImage.sprite = utAtlasRes.GetSprite("button_shake_off");
+            vibrateImage.sprite = uiAtlas.GetSprite("button_shake_off");
     }
 
     private float GetLevelProgress()
@@ -469,7 +469,7 @@ public class GameView : MonoBehaviour
         if (gameStep == GameStep.End) return;
         gameStep = GameStep.End;
         gameCamera.GetComponent<CameraFlow>().StopFlow();
-        // 此处做出动画效果。要在动画执行完成之后再execute下面的语句
+        // 此处做出动画效果。要在动画执行完成之后再执行下面的语句
         DOTween.Sequence().Append(gameCamera.transform.DOMove(startCameraPosition, 0.3f)).AppendInterval(1).AppendCallback(() =>
         {
             successEffect.SetActive(true);
@@ -540,8 +540,8 @@ public class GameView : MonoBehaviour
                 if (HasTopUI()) break; // 在弹框的时候不允许进行操作，比如结算界面
                 if (Input.touchCount > 0)
                 {
-                    var touch = Input.GetTouch(0).phase;
-                    switch (touch)
+                    var phase = Input.GetTouch(0).phase;
+                    switch (phase)
                     {
                         case TouchPhase.Moved:
                             var deltaPostion = Input.GetTouch(0).deltaPosition;
@@ -657,16 +657,16 @@ public class GameView : MonoBehaviour
         // Layer 9 is the grid layer, so only tiles count as support.
         var layerMask = 1 << 9; // Grid layer
         var pos = player.transform.position;
-        var beats = player.GetComponent<BoxCollider>().bounds.size; // 包围盒的大小
+        var boundsSize = player.GetComponent<BoxCollider>().bounds.size; // 包围盒的大小
         var h = 2;
         // Casts down from two opposite corners at 40% of the block size and from its centre, up to
         // 2 units; any hit means the block still rests on a tile.
-        if (Physics.Raycast(pos - new Vector3(beats.x * 0.4f, 0, beats.z * 0.4f), Vector3.down, h, layerMask))
+        if (Physics.Raycast(pos - new Vector3(boundsSize.x * 0.4f, 0, boundsSize.z * 0.4f), Vector3.down, h, layerMask))
         {
             return true;
         }
 
-        if (Physics.Raycast(pos + new Vector3(beats.x * 0.4f, 0, beats.z * 0.4f), Vector3.down, h, layerMask))
+        if (Physics.Raycast(pos + new Vector3(boundsSize.x * 0.4f, 0, boundsSize.z * 0.4f), Vector3.down, h, layerMask))
         {
             return true;
         }
@@ -693,35 +693,35 @@ public class GameView : MonoBehaviour
         isMoving = true;
         elpasedAngle = 0;
         var pos = player.transform.position;
-        var beats = player.GetComponent<BoxCollider>().bounds.size; // 包围盒的大小
+        var boundsSize = player.GetComponent<BoxCollider>().bounds.size; // 包围盒的大小
         // At 350°/s a 90° roll takes about 0.26 s.
         var angleSpeed = 350; // 角度/s
         if (direction == "left")
         {
             // The pivot is the bottom edge on the side the block rolls towards; the sign of the
             // speed and target sets the roll direction.
-            rotatePos = new Vector3(pos.x - beats.x * 0.5f, pos.y - beats.y * 0.5f, pos.z); // 底部左边的顶点
+            rotatePos = new Vector3(pos.x - boundsSize.x * 0.5f, pos.y - boundsSize.y * 0.5f, pos.z); // 底部左边的顶点
             rotateAxis = new Vector3(0, 0, 1);
             this.angleSpeed = angleSpeed;
             targetAngle = 90;
         }
         else if (direction == "right")
         {
-            rotatePos = new Vector3(pos.x + beats.x * 0.5f, pos.y - beats.y * 0.5f, pos.z); // 底部右边的顶点
+            rotatePos = new Vector3(pos.x + boundsSize.x * 0.5f, pos.y - boundsSize.y * 0.5f, pos.z); // 底部右边的顶点
             rotateAxis = new Vector3(0, 0, 1);
             this.angleSpeed = -angleSpeed;
             targetAngle = -90;
         }
         else if (direction == "front")
         {
-            rotatePos = new Vector3(pos.x, pos.y - beats.y * 0.5f, pos.z - beats.z * 0.5f);
+            rotatePos = new Vector3(pos.x, pos.y - boundsSize.y * 0.5f, pos.z - boundsSize.z * 0.5f);
             rotateAxis = new Vector3(1, 0, 0);
             this.angleSpeed = -angleSpeed;
             targetAngle = -90;
         }
         else if (direction == "back")
         {
-            rotatePos = new Vector3(pos.x, pos.y - beats.y * 0.5f, pos.z + beats.z * 0.5f);
+            rotatePos = new Vector3(pos.x, pos.y - boundsSize.y * 0.5f, pos.z + boundsSize.z * 0.5f);
             rotateAxis = new Vector3(1, 0, 0);
             this.angleSpeed = angleSpeed;
             targetAngle = 90;
@@ -785,7 +785,7 @@ public class GameView : MonoBehaviour
         // Saved so ShowSuccessView can move the camera back to this overview position.
         startCameraPosition = gameCamera.transform.position;
         UnitySingleton<AdsManager>.Instance.RemoveBannerAd("bottom");
-        // 此处做出动画效果。要在动画执行完成之后再execute下面的语句
+        // 此处做出动画效果。要在动画执行完成之后再执行下面的语句
         DOTween.Sequence().Append(gameCamera.transform.DOMove(
             new Vector3(player.transform.position.x,
                 gameCamera.transform.position.y - config.width * 0.8f,
