@@ -106,8 +106,7 @@ public class GameMan : UnitySingleton<GameMan> {
 
         //random
         int index = UnityEngine.Random.Range(0, list.Count);
-        var skinCfg = list[index];
-        return skinCfg;
+        return list[index];
     }
     public bool IsSkinAllUnlocked(List<SkinConfig> skinList) {
         for (int i = 0; i < skinList.Count; i++) {
@@ -235,7 +234,7 @@ public class GameMan : UnitySingleton<GameMan> {
             accumulation += possibilityCfg[i, 2];
         }
         // The int overload of Random.Range excludes its upper bound, so end+1 makes end reachable.
-        return (int)UnityEngine.Random.Range(start, end+1);
+        return UnityEngine.Random.Range(start, end+1);
     }
     public int GetPassWinMulti() {
         return GetRandomCfg(Constant.MultiClaimPossibility);
@@ -266,8 +265,7 @@ public class GameMan : UnitySingleton<GameMan> {
         //一个皮肤
         #region
         BoxConfig r1 = boxReward1[UnityEngine.Random.Range(0, boxReward1.Count)];
-        var type = r1.type;
-        if (type == ItemType.SKIN) {
+        if (r1.type == ItemType.SKIN) {
             // r1 is an element of the config list, so assigning skinConfig changes that shared
             // entry, and the change carries into later calls.
             r1.skinConfig = GetRandomSkinCfg(UnitySingleton<ConfigMan>.Instance.skinConfigs);
@@ -310,25 +308,23 @@ public class GameMan : UnitySingleton<GameMan> {
     /// unlocks, half the time before 6, never after that. A reroll can still land on 0.
     /// </summary>
     public BoxConfig RandomBox() {
-        List<BoxConfig> list = boxConfigs;
-        int unlockCount = unlockBoxCount;
-        int rand = UnityEngine.Random.Range(0, list.Count );
-        if (unlockCount < 3) {
+        int rand = UnityEngine.Random.Range(0, boxConfigs.Count);
+        if (unlockBoxCount < 3) {
             //取消解锁棒棒
             if (rand == 0) {
-                rand = UnityEngine.Random.Range(0, list.Count);
+                rand = UnityEngine.Random.Range(0, boxConfigs.Count);
             }
-        } else if (unlockCount < 6) {
+        } else if (unlockBoxCount < 6) {
             //概率解锁棒棒
             if ((rand == 0) && (UnityEngine.Random.Range(0, 100) < 50)) {
-                rand = UnityEngine.Random.Range(0, list.Count);
+                rand = UnityEngine.Random.Range(0, boxConfigs.Count);
             }
         } else {
             //全部解锁
         }
-        var boxCfg = list[rand];
-        // Removes the instance from the shared boxConfigs list itself, since list is not a copy.
-        list.Remove(boxCfg);
+        var boxCfg = boxConfigs[rand];
+        // Removes the instance from the shared boxConfigs list itself.
+        boxConfigs.Remove(boxCfg);
         return boxCfg;
     }
 }

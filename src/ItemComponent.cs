@@ -10,7 +10,7 @@ public class ItemComponent : MonoBehaviour
     void Start()
     {
         // The diamond price label is fixed at 20.
-        lblCostDiamond.text = $"{20}";
+        lblCostDiamond.text = "20";
         // Called once with null to draw the initial state; the handler does not read the event.
         OnUpdateItem(null);
         UnitySingleton<TTEventDispatcher>.Instance.addEventListener("UpdateItem", OnUpdateItem);

@@ -51,10 +51,9 @@ public class LogicMan: UnitySingleton<LogicMan>
         // seconds in a day.
         int[] delays = { 1, 3, 7, 15, 30 };
         int index = 1;
-        int split = 0;
         for (int i = 0; i < delays.Length; i++)
         {
-            int interval = split + delays[i] * 86400;
+            int interval = delays[i] * 86400;
             // Text keys run from noti_tips1 to noti_tips5 to match the five delays.
             string noti = "noti_tips" + (i + 1);
 

@@ -133,7 +133,7 @@ public class PlayerMovement : MonoBehaviour
             return;
         }
         canMove = false;
-        rb.velocity = new Vector3(0f, 0f, 0f);
+        rb.velocity = Vector3.zero;
 
         StartCoroutine(DisableItemStatus());
     }
@@ -174,7 +174,7 @@ public class PlayerMovement : MonoBehaviour
         switch (currentItemId)
         {           
             case 1:
-                transform.localScale = new Vector3(1, 1, 1);
+                transform.localScale = Vector3.one;
                 break;
             case 3:
                 yItemObject.SetActive(false);

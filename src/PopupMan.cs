@@ -149,9 +149,7 @@ public class PopupMan: UnitySingleton<PopupMan>
         }
         
         var ind = UnityEngine.Random.Range(0, randomSkinConfigs.Count);
-        sc = randomSkinConfigs[ind];
-        
-        return sc;
+        return randomSkinConfigs[ind];
     }
     
     public bool CheckWatchAdsGetSkin(Action<bool> callback)
